@@ -43,17 +43,15 @@ namespace T9_ControlCenter.Tests
         public void Job1_AnUnlistedModelIsRefused()
         {
             StringBuilder errors = new StringBuilder();
+            string buttons = ProgramFixture.Xdotool("search --onlyvisible --name ^OK$");
             using (Process host = ProgramFixture.StartHost(null, errors))
             {
                 Assert.True(ProgramFixture.WaitForLine(errors, "driver: opened", 20000), errors.ToString());
-                // The refusal is a message box; its OK button ends the program.
-                ProgramFixture.Xdotool("search --sync --onlyvisible --name ^OK$ mousemove --window %1 5 5 click 1");
-                bool exited = host.WaitForExit(10000);
-                if (!exited)
-                {
-                    host.Kill();
-                }
-                Assert.True(exited);
+                // The refusal is a message box; its OK button, the new one, ends the program.
+                object box = ProgramFixture.WaitFor(() => Array.Find(ProgramFixture.Xdotool("search --onlyvisible --name ^OK$").Split('\n'), w => w.Length > 0 && !buttons.Contains(w)), 10000);
+                Assert.NotNull(box);
+                ProgramFixture.Xdotool("mousemove --window " + box + " 5 5 click 1");
+                Assert.True(ProgramFixture.Exited(host, 10000));
                 Assert.DoesNotContain("hot-key mode", errors.ToString());
                 Assert.DoesNotContain("hook installed", errors.ToString());
             }
@@ -85,12 +83,7 @@ namespace T9_ControlCenter.Tests
                 ProgramFixture.Xdotool("search --limit 1 --onlyvisible --class trayer mousemove --window %1 13 12 click 3");
                 Thread.Sleep(1000);
                 ProgramFixture.Xdotool("mousemove_relative -- -70 -15 click 1");
-                bool exited = host.WaitForExit(10000);
-                if (!exited)
-                {
-                    host.Kill();
-                }
-                Assert.True(exited);
+                Assert.True(ProgramFixture.Exited(host, 10000));
                 Assert.Contains("CMOS 0xF2 = 130", errors.ToString());
                 Assert.Contains("hot-key mode 0", errors.ToString());
             }
@@ -289,7 +282,7 @@ namespace T9_ControlCenter.Tests
                 Assert.True(ProgramFixture.WaitForLine(errors, "hook installed", 30000), errors.ToString());
                 host.StandardInput.WriteLine("msg 11 0");
                 host.StandardInput.Flush();
-                Assert.True(host.WaitForExit(10000));
+                Assert.True(ProgramFixture.Exited(host, 10000));
                 Assert.Contains("CMOS 0xF2 = 130", errors.ToString());
                 Assert.Contains("keyboard hook removed", errors.ToString());
             }

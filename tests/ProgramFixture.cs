@@ -201,19 +201,32 @@ namespace T9_ControlCenter.Tests
             return host;
         }
 
+        /// <summary>
+        /// Whether the child ended in time; one that did not is killed.
+        /// </summary>
+        public static bool Exited(Process host, int milliseconds)
+        {
+            if (host.WaitForExit(milliseconds))
+            {
+                return true;
+            }
+            host.Kill();
+            return false;
+        }
+
         public static bool WaitForLine(StringBuilder errors, string line, int milliseconds)
         {
             return (bool)WaitFor(() => { lock (errors) { return errors.ToString().Contains(line); } }, milliseconds);
         }
 
-        public static void Xdotool(string arguments)
+        public static string Xdotool(string arguments)
         {
-            using (Process xdotool = Process.Start(new ProcessStartInfo("xdotool", arguments) { UseShellExecute = false }))
+            ProcessStartInfo start = new ProcessStartInfo("xdotool", arguments) { UseShellExecute = false, RedirectStandardOutput = true };
+            using (Process xdotool = Process.Start(start))
             {
-                if (!xdotool.WaitForExit(15000))
-                {
-                    xdotool.Kill();
-                }
+                string output = xdotool.StandardOutput.ReadToEnd();
+                xdotool.WaitForExit();
+                return output;
             }
         }
     }
