@@ -4,7 +4,6 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
-using CoreAudioApi;
 using Microsoft.Win32;
 using T9_ControlCenter;
 using Xunit;
@@ -231,12 +230,7 @@ namespace T9_ControlCenter.Tests
         [Fact]
         public void Job9_ModemClientKeyStartsTheInstalledClient()
         {
-            string marker = Path.Combine(Path.GetTempPath(), "t9-client-ran");
-            string script = Path.Combine(Path.GetTempPath(), "t9-client.sh");
-            File.Delete(marker);
-            File.WriteAllText(script, "#!/bin/sh\ntouch '" + marker + "'\n");
-            Process.Start("chmod", "+x " + script).WaitForExit();
-            Registry.LocalMachine.CreateSubKey(ProgramFixture.Uninstall + "Mobile Partner").SetValue("DisplayIcon", script);
+            string marker = ProgramFixture.InstallClient("Mobile Partner", "t9-client-ran");
             try
             {
                 p.Press(0x6D);

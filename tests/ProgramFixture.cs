@@ -202,6 +202,21 @@ namespace T9_ControlCenter.Tests
         }
 
         /// <summary>
+        /// Registers a modem client under Uninstall whose DisplayIcon is a script that creates
+        /// the marker file; returns the marker's path, not yet existing.
+        /// </summary>
+        public static string InstallClient(string name, string marker)
+        {
+            marker = Path.Combine(Path.GetTempPath(), marker);
+            string script = marker + ".sh";
+            File.Delete(marker);
+            File.WriteAllText(script, "#!/bin/sh\ntouch '" + marker + "'\n");
+            Process.Start("chmod", "+x " + script).WaitForExit();
+            Microsoft.Win32.Registry.LocalMachine.CreateSubKey(Uninstall + name).SetValue("DisplayIcon", script);
+            return marker;
+        }
+
+        /// <summary>
         /// Whether the child ended in time; one that did not is killed.
         /// </summary>
         public static bool Exited(Process host, int milliseconds)

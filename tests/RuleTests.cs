@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
@@ -121,11 +120,7 @@ namespace T9_ControlCenter.Tests
             {
                 for (int i = 2; i >= 0; i--)
                 {
-                    markers[i] = Path.Combine(Path.GetTempPath(), "t9-client-" + i);
-                    string script = markers[i] + ".sh";
-                    File.WriteAllText(script, "#!/bin/sh\ntouch '" + markers[i] + "'\n");
-                    Process.Start("chmod", "+x " + script).WaitForExit();
-                    Registry.LocalMachine.CreateSubKey(ProgramFixture.Uninstall + clients[i]).SetValue("DisplayIcon", script);
+                    markers[i] = ProgramFixture.InstallClient(clients[i], "t9-client-" + i);
                     Array.ForEach(markers, m => { if (m != null) File.Delete(m); });
                     p.Press(0x6D);
                     Assert.True(ProgramFixture.WaitFor(() => File.Exists(markers[i]), 5000) is true);
