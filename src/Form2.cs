@@ -25,13 +25,14 @@ namespace T9_ControlCenter
         }
 
         /// <summary>
-        /// Selects the item at that position.
+        /// Selects the item at that position and brings it into view.
         /// </summary>
         public void ListViewChoose(int index)
         {
             listView1.SelectedIndices.Clear();
             listView1.Items[index].Selected = true;
             listView1.Items[index].Focused = true;
+            listView1.Items[index].EnsureVisible();
         }
 
         /// <summary>

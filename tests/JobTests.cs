@@ -216,6 +216,7 @@ namespace T9_ControlCenter.Tests
                 Assert.Equal(0, p.Ui(() => list.SelectedIndices[0]));
                 p.Press(0x71);
                 Assert.Equal(1, p.Ui(() => list.SelectedIndices[0]));
+                Assert.True(p.Ui(() => list.ClientRectangle.Contains(list.GetItemRect(1, ItemBoundsPortion.Icon))));
                 Assert.True(ProgramFixture.WaitFor(() => !p.Ui(() => switcher.Visible), 4000) is true);
                 Assert.True(ProgramFixture.WaitFor(() => ProgramFixture.Ec(0xFF12) == 0xBB, 4000) is true);
                 Assert.Equal(1, ProgramFixture.Ec(0xFF13));

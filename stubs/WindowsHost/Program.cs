@@ -20,12 +20,18 @@ namespace WindowsHost
         [DllImport("user32.dll")]
         static extern int DeliverKey(int scanCode, int flags);
 
+        [DllImport("libc")]
+        static extern void _exit(int status);
+
         [STAThread]
         static void Main()
         {
             Thread reader = new Thread(ReadCommands);
             reader.IsBackground = true;
             reader.Start();
+            // Windows ends the process on exit; Mono would first run the Forms finalizers, which
+            // can hang on the closed X connection, so the process ends here with its exit code.
+            AppDomain.CurrentDomain.ProcessExit += delegate { _exit(Environment.ExitCode); };
             typeof(Form1).Assembly.EntryPoint.Invoke(null, null);
         }
 
