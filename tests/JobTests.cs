@@ -200,13 +200,9 @@ namespace T9_ControlCenter.Tests
         [Fact]
         public void Job8_DisplayKeyCyclesTheSwitcherAndAppliesTheSelection()
         {
-            RegistryKey monitors = Registry.LocalMachine.CreateSubKey(ProgramFixture.Enum);
+            ProgramFixture.AddMonitors(4);
             try
             {
-                for (int i = 0; i < 4; i++)
-                {
-                    monitors.CreateSubKey("MONITOR\\" + i).SetValue("DeviceDesc", "Plug and Play Monitor");
-                }
                 Form1.PicAndSelenumber = 0;
                 p.Press(0x71);
                 Form2 switcher = ProgramFixture.Window<Form2>();

@@ -217,6 +217,20 @@ namespace T9_ControlCenter.Tests
         }
 
         /// <summary>
+        /// Records that many "Plug and Play Monitor" devices under the test enumerator, which
+        /// the caller deletes again.
+        /// </summary>
+        public static Microsoft.Win32.RegistryKey AddMonitors(int count)
+        {
+            Microsoft.Win32.RegistryKey monitors = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(Enum);
+            for (int i = 0; i < count; i++)
+            {
+                monitors.CreateSubKey("MONITOR\\" + i).SetValue("DeviceDesc", "Plug and Play Monitor");
+            }
+            return monitors;
+        }
+
+        /// <summary>
         /// Whether the child ended in time; one that did not is killed.
         /// </summary>
         public static bool Exited(Process host, int milliseconds)

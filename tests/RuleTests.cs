@@ -90,13 +90,9 @@ namespace T9_ControlCenter.Tests
         [Fact]
         public void ThreeMonitorsGiveOneDisplayMode()
         {
-            RegistryKey monitors = Registry.LocalMachine.CreateSubKey(ProgramFixture.Enum);
+            RegistryKey monitors = ProgramFixture.AddMonitors(3);
             try
             {
-                for (int i = 0; i < 3; i++)
-                {
-                    monitors.CreateSubKey("MONITOR\\" + i).SetValue("DeviceDesc", "Plug and Play Monitor");
-                }
                 monitors.CreateSubKey("KEYBOARD\\0").SetValue("DeviceDesc", "Standard Keyboard");
                 p.Click("showToolStripMenuItem");
                 p.Ui(() => { ((Button)p.Find("btn_displayswitch")).PerformClick(); p.Form.Close(); });
