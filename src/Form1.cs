@@ -150,11 +150,13 @@ namespace T9_ControlCenter
                 // timerfordisplaywindow start them.
                 t.Elapsed += new ElapsedEventHandler(AddFunction);
                 t.AutoReset = true;
+                t.SynchronizingObject = this;
                 t.Enabled = true;
                 t.Stop();
 
                 t1.Elapsed += new ElapsedEventHandler(CounterFunction);
                 t1.AutoReset = true;
+                t1.SynchronizingObject = this;
                 t1.Enabled = true;
                 t1.Stop();
                 // Hook_Start runs before CheckDevice. It opens the driver and may end the process
@@ -1434,13 +1436,21 @@ namespace T9_ControlCenter
             {
                 // A missing key or value throws inside the try and yields "Not Find". Failures
                 // opening the parent keys are not caught.
-                RegistryKey l_temp = MyReg.OpenSubKey(Name);
-
-                return l_temp.GetValue("DisplayIcon").ToString();
+                using (RegistryKey l_temp = MyReg.OpenSubKey(Name))
+                    return l_temp.GetValue("DisplayIcon").ToString();
             }
             catch
             {
                 return "Not Find";
+            }
+            finally
+            {
+                if (MyReg != null)
+                    MyReg.Close();
+                PHKEY_CurrentVersion.Close();
+                PHKEY_Windows.Close();
+                PHKEY_Microsoft.Close();
+                PHKEY_SOFTWARE.Close();
             }
         }
 
@@ -1684,7 +1694,7 @@ namespace T9_ControlCenter
         }
 
         /// <summary>
-        /// This runs on the timer's thread, not the UI thread.
+        /// This runs on the UI thread: the timer's SynchronizingObject is this form.
         /// </summary>
         private void AddFunction(object source, ElapsedEventArgs e)
         {

@@ -37,34 +37,14 @@ namespace T9_ControlCenter
 
         /// <summary>
         /// Writes back the position of the selected item; index is left alone when none is
-        /// selected. Form1 calls this from a timer thread.
+        /// selected.
         /// </summary>
         public void ListViewSelect(ref int index)
         {
-            int l_index = index;
-            if (this.InvokeRequired)
+            if (listView1.SelectedIndices.Count > 0)
             {
-                this.Invoke(new MethodInvoker(delegate { ListViewSelect(ref l_index); }));
+                index = listView1.SelectedIndices[0];
             }
-            else if (listView1.SelectedIndices.Count > 0)
-            {
-                l_index = listView1.SelectedIndices[0];
-            }
-            index = l_index;
-        }
-
-        /// <summary>
-        /// Form1 hides this window from a timer thread; the change is made on the thread that
-        /// owns the window.
-        /// </summary>
-        protected override void SetVisibleCore(bool value)
-        {
-            if (this.InvokeRequired)
-            {
-                this.Invoke(new MethodInvoker(delegate { SetVisibleCore(value); }));
-                return;
-            }
-            base.SetVisibleCore(value);
         }
 
         private void Form2_FormClosing(object sender, FormClosingEventArgs e)

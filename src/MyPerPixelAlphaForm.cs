@@ -25,20 +25,6 @@ namespace T9_ControlCenter
             this.Opacity = opacity / 255.0;
         }
 
-        /// <summary>
-        /// Form1 hides this window from a timer thread; the change is made on the thread that
-        /// owns the window.
-        /// </summary>
-        protected override void SetVisibleCore(bool value)
-        {
-            if (this.InvokeRequired)
-            {
-                this.Invoke(new MethodInvoker(delegate { SetVisibleCore(value); }));
-                return;
-            }
-            base.SetVisibleCore(value);
-        }
-
         private void InitializeComponent()
         {
             this.SuspendLayout();

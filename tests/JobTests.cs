@@ -133,11 +133,14 @@ namespace T9_ControlCenter.Tests
             p.Press(0x2E, 0x01);
             Assert.InRange(XPVolumeControl.GetVolume(), 26208, 26218);
             MyPerPixelAlphaForm picture = ProgramFixture.Window<MyPerPixelAlphaForm>();
+            bool hidden = false;
+            picture.VisibleChanged += (s, e) => hidden = !picture.Visible;
             Assert.True(p.Ui(() => picture.Visible));
             Thread.Sleep(1000);
             Assert.True(p.Ui(() => picture.Visible));
             Thread.Sleep(1500);
             Assert.False(p.Ui(() => picture.Visible));
+            Assert.True(hidden);
         }
 
         [Fact]

@@ -40,6 +40,7 @@ namespace T9_ControlCenter.Tests
 
         public ProgramFixture()
         {
+            Control.CheckForIllegalCrossThreadCalls = true;
             Environment.SetEnvironmentVariable("DLL_DRIVER_MODEL", "ED9");
             Environment.SetEnvironmentVariable("DLL_DRIVER_3G", "1");
             ui = new Thread(() => typeof(Form1).Assembly.EntryPoint.Invoke(null, null));
