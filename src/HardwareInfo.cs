@@ -12,7 +12,7 @@ namespace T9_ControlCenter
     {
         /// <summary>
         /// Returns the DeviceDesc of every device instance. A key that cannot be opened, or an
-        /// instance without a DeviceDesc, is skipped.
+        /// instance without a DeviceDesc, is skipped. Each key opened is closed again.
         /// </summary>
         public string[] GetAll()
         {
@@ -44,9 +44,16 @@ namespace T9_ControlCenter
                         {
                             l_devices.Add(l_desc.ToString());
                         }
+                        if (l_instance != null)
+                        {
+                            l_instance.Close();
+                        }
                     }
+                    l_device.Close();
                 }
+                l_enumerator.Close();
             }
+            l_enum.Close();
             return l_devices.ToArray();
         }
     }
