@@ -205,7 +205,7 @@ namespace T9_ControlCenter
             this.Hide();
         }
 
-        private void abortToolStripMenuItem_Click(object sender, EventArgs e)
+        private void aboutToolStripMenuItem_Click(object sender, EventArgs e)
         {
             fs3.SetVersion(Application.ProductVersion);
             fs3.Show();
@@ -1479,7 +1479,7 @@ namespace T9_ControlCenter
             this.D9notifyIcon = new System.Windows.Forms.NotifyIcon(this.components);
             this.D9contextMenuStrip = new System.Windows.Forms.ContextMenuStrip(this.components);
             this.showToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
-            this.abortToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.aboutToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.exitToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.groupBox4 = new System.Windows.Forms.GroupBox();
             this.trackBarForbacklight = new System.Windows.Forms.TrackBar();
@@ -1514,7 +1514,7 @@ namespace T9_ControlCenter
             this.D9contextMenuStrip.BackColor = System.Drawing.SystemColors.ControlLightLight;
             this.D9contextMenuStrip.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.showToolStripMenuItem,
-            this.abortToolStripMenuItem,
+            this.aboutToolStripMenuItem,
             this.exitToolStripMenuItem});
             this.D9contextMenuStrip.Name = "D9contextMenuStrip";
             resources.ApplyResources(this.D9contextMenuStrip, "D9contextMenuStrip");
@@ -1525,11 +1525,11 @@ namespace T9_ControlCenter
             this.showToolStripMenuItem.Name = "showToolStripMenuItem";
             this.showToolStripMenuItem.Click += new System.EventHandler(this.showToolStripMenuItem_Click);
             // 
-            // abortToolStripMenuItem
+            // aboutToolStripMenuItem
             // 
-            this.abortToolStripMenuItem.Name = "abortToolStripMenuItem";
-            resources.ApplyResources(this.abortToolStripMenuItem, "abortToolStripMenuItem");
-            this.abortToolStripMenuItem.Click += new System.EventHandler(this.abortToolStripMenuItem_Click);
+            this.aboutToolStripMenuItem.Name = "aboutToolStripMenuItem";
+            resources.ApplyResources(this.aboutToolStripMenuItem, "aboutToolStripMenuItem");
+            this.aboutToolStripMenuItem.Click += new System.EventHandler(this.aboutToolStripMenuItem_Click);
             // 
             // exitToolStripMenuItem
             // 
@@ -2164,7 +2164,7 @@ namespace T9_ControlCenter
                                 {
                                     IsVista = false;
                                 }
-                                abortToolStripMenuItem.Visible = true;
+                                aboutToolStripMenuItem.Visible = true;
                                 showToolStripMenuItem.Visible = true;
                                 // The controls are filled from the hardware, not from saved
                                 // settings.
@@ -2674,7 +2674,7 @@ namespace T9_ControlCenter
         private System.Windows.Forms.ContextMenuStrip D9contextMenuStrip;
         private System.Windows.Forms.ToolStripMenuItem exitToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem showToolStripMenuItem;
-        private System.Windows.Forms.ToolStripMenuItem abortToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem aboutToolStripMenuItem;
         private System.Windows.Forms.GroupBox groupBox4;
         private System.Windows.Forms.GroupBox groupBox7;
         private System.Windows.Forms.GroupBox groupBox2;

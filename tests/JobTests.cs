@@ -62,7 +62,7 @@ namespace T9_ControlCenter.Tests
             p.Click("showToolStripMenuItem");
             Assert.True(p.Ui(() => p.Form.Visible));
             Assert.Equal(Form1.WLanState, p.Ui(() => p.Radio("radioButtonEnableWire")));
-            p.Click("abortToolStripMenuItem");
+            p.Click("aboutToolStripMenuItem");
             Form3 about = ProgramFixture.Window<Form3>();
             Assert.True(p.Ui(() => about.Visible));
             Assert.Contains(Application.ProductVersion, p.Ui(() => about.Controls.Find("labelVersion", true)[0].Text));
