@@ -1009,17 +1009,17 @@ namespace T9_ControlCenter
         private string GetOperationSystemInformation()
         {
             OperatingSystem OS = Environment.OSVersion;
-            String LngClnThtVrbl = "Unknown";
+            String osName = "Unknown";
             switch (OS.Platform)
             {
                 case PlatformID.Win32Windows:
                     switch (OS.Version.Minor)
                     {
-                        case 0: LngClnThtVrbl = "Windows 95";
+                        case 0: osName = "Windows 95";
                             break;
-                        case 10: LngClnThtVrbl = "Windows 98";
+                        case 10: osName = "Windows 98";
                             break;
-                        case 90: LngClnThtVrbl = "Windows ME";
+                        case 90: osName = "Windows ME";
                             break;
                     }
                     break;
@@ -1027,21 +1027,21 @@ namespace T9_ControlCenter
                 case PlatformID.Win32NT:
                     switch (OS.Version.Major)
                     {
-                        case (3): LngClnThtVrbl = "Windows NT 3.51";
+                        case (3): osName = "Windows NT 3.51";
                             break;
-                        case (4): LngClnThtVrbl = "Windows NT 4";
+                        case (4): osName = "Windows NT 4";
                             break;
                         case (5):
-                            if (OS.Version.Minor == 0) LngClnThtVrbl = "Windows 2000";
-                            if (OS.Version.Minor == 1) LngClnThtVrbl = "Windows XP";
-                            if (OS.Version.Minor == 2) LngClnThtVrbl = "Windows Server 2003";
+                            if (OS.Version.Minor == 0) osName = "Windows 2000";
+                            if (OS.Version.Minor == 1) osName = "Windows XP";
+                            if (OS.Version.Minor == 2) osName = "Windows Server 2003";
                             break;
-                        case (6): LngClnThtVrbl = "Windows Vista";
+                        case (6): osName = "Windows Vista";
                             break;
                     }
                     break;
             }
-            return LngClnThtVrbl;
+            return osName;
         }
         #endregion
 
