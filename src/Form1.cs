@@ -1046,7 +1046,7 @@ namespace T9_ControlCenter
         #endregion
 
         #region 获取设备的信息
-        private bool WireLanState_D8D9(ref bool Mute)
+        private bool WireLanState_D8D9(ref bool State)
         {
             if (Driver_InitializeWinIo() == true)
             {
@@ -1063,11 +1063,11 @@ namespace T9_ControlCenter
                 // Wireless is bit 0 of the byte read back through port 0x223.
                 if ((TEMP_BYTES & 1) == 1)
                 {
-                    Mute = true;
+                    State = true;
                 }
                 else
                 {
-                    Mute = false;
+                    State = false;
                 }
                 return true;
             }
@@ -1076,7 +1076,7 @@ namespace T9_ControlCenter
                 return false;
             }			   
         }
-        private bool BlueToothState_D8D9(ref bool Mute)
+        private bool BlueToothState_D8D9(ref bool State)
         {
             if (Driver_InitializeWinIo() == true)
             {
@@ -1090,11 +1090,11 @@ namespace T9_ControlCenter
                 // Bluetooth is bit 1 (mask 2) of the same byte the wireless state uses.
                 if ((TEMP_BYTES & 2) == 2)
                 {
-                    Mute = true;
+                    State = true;
                 }
                 else
                 {
-                    Mute = false;
+                    State = false;
                 }
                 return true;
             }
@@ -1104,7 +1104,7 @@ namespace T9_ControlCenter
             }			   
         }
 
-        private bool G3State_D8D9(ref bool Mute)
+        private bool G3State_D8D9(ref bool State)
         {
             if (Driver_InitializeWinIo() == true)
             {
@@ -1115,11 +1115,11 @@ namespace T9_ControlCenter
                 // read.
                 if ((TEMP_BYTES & 0x80) == 0x80)
                 {
-                    Mute = true;
+                    State = true;
                 }
                 else
                 {
-                    Mute = false;
+                    State = false;
                 }
                 return true;
             }
@@ -1129,7 +1129,7 @@ namespace T9_ControlCenter
             }
         }
 
-        private bool TouchPadState_D8D9(ref bool Mute)
+        private bool TouchPadState_D8D9(ref bool State)
         {
             if (Driver_InitializeWinIo() == true)
             {
@@ -1140,15 +1140,15 @@ namespace T9_ControlCenter
                 Driver_SetPortByteVal((uint)0x221, (byte)0xFF);
                 Driver_SetPortByteVal((uint)0x222, (byte)0x12);
                 byte TEMP_BYTES = Driver_GetPortByteVal((uint)0x223);
-                // Only 0x00 and 0xFE change Mute. Any other byte leaves the caller's value as it
+                // Only 0x00 and 0xFE change State. Any other byte leaves the caller's value as it
                 // was, while the method still returns true.
                 if (TEMP_BYTES == 0x00)
                 {
-                    Mute = true;
+                    State = true;
                 }
                 else if (TEMP_BYTES == 0xFE)
                 {
-                    Mute = false;
+                    State = false;
                 }
                 return true;
             }
@@ -1227,7 +1227,7 @@ namespace T9_ControlCenter
             }
         }
 
-        private bool SetWireLan_D8D9(bool Mute)
+        private bool SetWireLan_D8D9(bool State)
         {
             if (Driver_InitializeWinIo() == true)
             {
@@ -1240,7 +1240,7 @@ namespace T9_ControlCenter
                 byte TEMP_BYTES = Driver_GetPortByteVal((uint)0x223);
                 // This is a read-modify-write, so the other bits of the shared byte are kept. For
                 // example, 0x03 with wireless off becomes 0x02, because 255 - 1 clears only bit 0.
-                if (Mute == true)
+                if (State == true)
                     TEMP_BYTES |= 1;
                 else
                     TEMP_BYTES &= (255 - 1);
@@ -1264,7 +1264,7 @@ namespace T9_ControlCenter
             }
         }
 
-        private bool SetBlueTooth_D8D9(bool Mute)
+        private bool SetBlueTooth_D8D9(bool State)
         {
             if (Driver_InitializeWinIo() == true)
             {
@@ -1275,7 +1275,7 @@ namespace T9_ControlCenter
                 Driver_SetPortByteVal((uint)0x221, (byte)0xFF);
                 Driver_SetPortByteVal((uint)0x222, (byte)0x12);
                 byte TEMP_BYTES = Driver_GetPortByteVal((uint)0x223);
-                if (Mute == true)
+                if (State == true)
                     TEMP_BYTES |= 2;
                 else
                     TEMP_BYTES &= (255 - 2);
@@ -1297,13 +1297,13 @@ namespace T9_ControlCenter
             }
         }
 
-        private bool SetTouchPad_D8D9(bool Mute)
+        private bool SetTouchPad_D8D9(bool State)
         {
             if (Driver_InitializeWinIo() == true)
             {
                 // Both branches send the same two writes and differ only in the last byte, 0xA0
                 // for true and 0xA1 for false. No read-back or delay follows.
-                if (Mute == true)
+                if (State == true)
                 {
                     Driver_SetPortByteVal((uint)0x221, (byte)0xFF);
                     Driver_SetPortByteVal((uint)0x222, (byte)0x10);
