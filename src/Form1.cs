@@ -148,17 +148,17 @@ namespace T9_ControlCenter
                 System.Threading.Thread.Sleep(8000);
                 // The timers are wired and left stopped; timerforshowwindow and
                 // timerfordisplaywindow start them.
-                t.Elapsed += new ElapsedEventHandler(AddFunction);
-                t.AutoReset = true;
-                t.SynchronizingObject = this;
-                t.Enabled = true;
-                t.Stop();
+                windowTimer.Elapsed += new ElapsedEventHandler(windowTimer_Elapsed);
+                windowTimer.AutoReset = true;
+                windowTimer.SynchronizingObject = this;
+                windowTimer.Enabled = true;
+                windowTimer.Stop();
 
-                t1.Elapsed += new ElapsedEventHandler(CounterFunction);
-                t1.AutoReset = true;
-                t1.SynchronizingObject = this;
-                t1.Enabled = true;
-                t1.Stop();
+                displayTimer.Elapsed += new ElapsedEventHandler(displayTimer_Elapsed);
+                displayTimer.AutoReset = true;
+                displayTimer.SynchronizingObject = this;
+                displayTimer.Enabled = true;
+                displayTimer.Stop();
                 // Hook_Start runs before CheckDevice. It opens the driver and may end the process
                 // if the hardware check fails.
                 Hook_Start();
@@ -340,14 +340,14 @@ namespace T9_ControlCenter
         Form2 fs2 = new Form2();
         Form3 fs3 = new Form3();
         //Timer for wirelan/bluetooth/bright/etc
-        System.Timers.Timer t = new System.Timers.Timer(700);
+        System.Timers.Timer windowTimer = new System.Timers.Timer(700);
         /// <summary>
         /// 按键后提示窗口自动隐藏的计数
         /// </summary>
         public static int timerforwindow = 0;
 
         //Timer for display mode switch
-        System.Timers.Timer t1 = new System.Timers.Timer(700);
+        System.Timers.Timer displayTimer = new System.Timers.Timer(700);
         /// <summary>
         /// 切换显示模式后自动切换至刚才选择的模式的计数
         /// </summary>
@@ -1689,14 +1689,14 @@ namespace T9_ControlCenter
         private void timerforshowwindow()
         {
             timerforwindow = 1;
-            t.Stop();
-            t.Start();
+            windowTimer.Stop();
+            windowTimer.Start();
         }
 
         /// <summary>
         /// This runs on the UI thread: the timer's SynchronizingObject is this form.
         /// </summary>
-        private void AddFunction(object source, ElapsedEventArgs e)
+        private void windowTimer_Elapsed(object source, ElapsedEventArgs e)
         {
             if (timerforwindow != 0)
             {
@@ -1704,7 +1704,7 @@ namespace T9_ControlCenter
             }
             else
             {
-                t.Stop();
+                windowTimer.Stop();
                 GDIForm.Hide();
             }
         }
@@ -1726,8 +1726,8 @@ namespace T9_ControlCenter
                             GDIForm.Hide();
                             fs2.Show();
                             timerfordisplay = 1;
-                            t1.Stop();
-                            t1.Start();
+                            displayTimer.Stop();
+                            displayTimer.Start();
                             break;
                         case 0x03:
                             // For example, selection 2 advances to 0.
@@ -1736,8 +1736,8 @@ namespace T9_ControlCenter
                             GDIForm.Hide();
                             fs2.Show();
                             timerfordisplay = 1;
-                            t1.Stop();
-                            t1.Start();
+                            displayTimer.Stop();
+                            displayTimer.Start();
                             break;
                         case 0x05:
                             PicAndSelenumber = (PicAndSelenumber + 1) % 3;
@@ -1745,8 +1745,8 @@ namespace T9_ControlCenter
                             GDIForm.Hide();
                             fs2.Show();
                             timerfordisplay = 1;
-                            t1.Stop();
-                            t1.Start();
+                            displayTimer.Stop();
+                            displayTimer.Start();
                             break;
                         case 0x07:
                             PicAndSelenumber = (PicAndSelenumber + 1) % 5;
@@ -1754,8 +1754,8 @@ namespace T9_ControlCenter
                             GDIForm.Hide();
                             fs2.Show();
                             timerfordisplay = 1;
-                            t1.Stop();
-                            t1.Start();
+                            displayTimer.Stop();
+                            displayTimer.Start();
                             break;
                         default:
                             break;
@@ -1772,32 +1772,32 @@ namespace T9_ControlCenter
                             GDIForm.Hide();
                             fs2.Show();
                             timerfordisplay = 1;
-                            t1.Stop();
-                            t1.Start();
+                            displayTimer.Stop();
+                            displayTimer.Start();
                             break;
                         case 0x03:
                             fs2.ListViewChoose(PicAndSelenumber);
                             GDIForm.Hide();
                             fs2.Show();
                             timerfordisplay = 1;
-                            t1.Stop();
-                            t1.Start();
+                            displayTimer.Stop();
+                            displayTimer.Start();
                             break;
                         case 0x05:
                             fs2.ListViewChoose(PicAndSelenumber);
                             GDIForm.Hide();
                             fs2.Show();
                             timerfordisplay = 1;
-                            t1.Stop();
-                            t1.Start();
+                            displayTimer.Stop();
+                            displayTimer.Start();
                             break;
                         case 0x07:
                             fs2.ListViewChoose(PicAndSelenumber);
                             GDIForm.Hide();
                             fs2.Show();
                             timerfordisplay = 1;
-                            t1.Stop();
-                            t1.Start();
+                            displayTimer.Stop();
+                            displayTimer.Start();
                             break;
                         default:
                             break;
@@ -1814,7 +1814,7 @@ namespace T9_ControlCenter
         /// On the tick after timerfordisplay reaches 0 (about 1.4 s after the last press at 700 ms
         /// per tick), the selection is read back from the switcher and applied.
         /// </summary>
-        private void CounterFunction(object source, ElapsedEventArgs e)
+        private void displayTimer_Elapsed(object source, ElapsedEventArgs e)
         {
             if (timerfordisplay != 0)
             {
@@ -1822,7 +1822,7 @@ namespace T9_ControlCenter
             }
             else
             {
-                t1.Stop();
+                displayTimer.Stop();
                 // The selection is read back from the list first, so a choice made in the switcher
                 // window overrides the value counted by key presses.
                 fs2.ListViewSelect(ref PicAndSelenumber);
