@@ -514,7 +514,7 @@ namespace T9_ControlCenter
                             if (Backlightenable == true)
                             {
                                 Backlightenable = false;
-                                Driver_SetPCIDevData(0x0, 0x0, 0xF4, 0x2, (ulong)0x0);
+                                Driver_SetPCIDevData(0x0, 0x0, 0xF4, 0x2, 0x0);
                             }
                             else
                             {
@@ -770,7 +770,7 @@ namespace T9_ControlCenter
             if (bitmap != null) {
                 bitmap.Dispose();
             }
-            bitmap = @file;
+            bitmap = file;
         }
 
         private void GetVolumenumber(float buffer)
@@ -1053,13 +1053,13 @@ namespace T9_ControlCenter
                 // Each access writes 0xFF to 0x221, a register to 0x222, and a value to or from
                 // 0x223. The first triple is followed by a 1 ms pause before the second triple and
                 // the read of 0x223.
-                Driver_SetPortByteVal((uint)0x221, (byte)0xFF);
-                Driver_SetPortByteVal((uint)0x222, (byte)0x10);
-                Driver_SetPortByteVal((uint)0x223, (byte)0x58);
+                Driver_SetPortByteVal(0x221, 0xFF);
+                Driver_SetPortByteVal(0x222, 0x10);
+                Driver_SetPortByteVal(0x223, 0x58);
                 Thread.Sleep(1);
-                Driver_SetPortByteVal((uint)0x221, (byte)0xFF);
-                Driver_SetPortByteVal((uint)0x222, (byte)0x12);
-                byte TEMP_BYTES = Driver_GetPortByteVal((uint)0x223);
+                Driver_SetPortByteVal(0x221, 0xFF);
+                Driver_SetPortByteVal(0x222, 0x12);
+                byte TEMP_BYTES = Driver_GetPortByteVal(0x223);
                 // Wireless is bit 0 of the byte read back through port 0x223.
                 if ((TEMP_BYTES & 1) == 1)
                 {
@@ -1080,13 +1080,13 @@ namespace T9_ControlCenter
         {
             if (Driver_InitializeWinIo() == true)
             {
-                Driver_SetPortByteVal((uint)0x221, (byte)0xFF);
-                Driver_SetPortByteVal((uint)0x222, (byte)0x10);
-                Driver_SetPortByteVal((uint)0x223, (byte)0x58);
+                Driver_SetPortByteVal(0x221, 0xFF);
+                Driver_SetPortByteVal(0x222, 0x10);
+                Driver_SetPortByteVal(0x223, 0x58);
                 Thread.Sleep(1);
-                Driver_SetPortByteVal((uint)0x221, (byte)0xFF);
-                Driver_SetPortByteVal((uint)0x222, (byte)0x12);
-                byte TEMP_BYTES = Driver_GetPortByteVal((uint)0x223);
+                Driver_SetPortByteVal(0x221, 0xFF);
+                Driver_SetPortByteVal(0x222, 0x12);
+                byte TEMP_BYTES = Driver_GetPortByteVal(0x223);
                 // Bluetooth is bit 1 (mask 2) of the same byte the wireless state uses.
                 if ((TEMP_BYTES & 2) == 2)
                 {
@@ -1108,9 +1108,9 @@ namespace T9_ControlCenter
         {
             if (Driver_InitializeWinIo() == true)
             {
-                Driver_SetPortByteVal((uint)0x221, (byte)0xF4);
-                Driver_SetPortByteVal((uint)0x222, (byte)0xE9);
-                byte TEMP_BYTES = Driver_GetPortByteVal((uint)0x223);
+                Driver_SetPortByteVal(0x221, 0xF4);
+                Driver_SetPortByteVal(0x222, 0xE9);
+                byte TEMP_BYTES = Driver_GetPortByteVal(0x223);
                 // This state uses a different register pair and bit 0x80, with no pause before the
                 // read.
                 if ((TEMP_BYTES & 0x80) == 0x80)
@@ -1133,13 +1133,13 @@ namespace T9_ControlCenter
         {
             if (Driver_InitializeWinIo() == true)
             {
-                Driver_SetPortByteVal((uint)0x221, (byte)0xFF);
-                Driver_SetPortByteVal((uint)0x222, (byte)0x10);
-                Driver_SetPortByteVal((uint)0x223, (byte)0x35);
+                Driver_SetPortByteVal(0x221, 0xFF);
+                Driver_SetPortByteVal(0x222, 0x10);
+                Driver_SetPortByteVal(0x223, 0x35);
                 Thread.Sleep(1);
-                Driver_SetPortByteVal((uint)0x221, (byte)0xFF);
-                Driver_SetPortByteVal((uint)0x222, (byte)0x12);
-                byte TEMP_BYTES = Driver_GetPortByteVal((uint)0x223);
+                Driver_SetPortByteVal(0x221, 0xFF);
+                Driver_SetPortByteVal(0x222, 0x12);
+                byte TEMP_BYTES = Driver_GetPortByteVal(0x223);
                 // Only 0x00 and 0xFE change State. Any other byte leaves the caller's value as it
                 // was, while the method still returns true.
                 if (TEMP_BYTES == 0x00)
@@ -1231,13 +1231,13 @@ namespace T9_ControlCenter
         {
             if (Driver_InitializeWinIo() == true)
             {
-                Driver_SetPortByteVal((uint)0x221, (byte)0xFF);
-                Driver_SetPortByteVal((uint)0x222, (byte)0x10);
-                Driver_SetPortByteVal((uint)0x223, (byte)0x58);
+                Driver_SetPortByteVal(0x221, 0xFF);
+                Driver_SetPortByteVal(0x222, 0x10);
+                Driver_SetPortByteVal(0x223, 0x58);
                 Thread.Sleep(1);
-                Driver_SetPortByteVal((uint)0x221, (byte)0xFF);
-                Driver_SetPortByteVal((uint)0x222, (byte)0x12);
-                byte TEMP_BYTES = Driver_GetPortByteVal((uint)0x223);
+                Driver_SetPortByteVal(0x221, 0xFF);
+                Driver_SetPortByteVal(0x222, 0x12);
+                byte TEMP_BYTES = Driver_GetPortByteVal(0x223);
                 // This is a read-modify-write, so the other bits of the shared byte are kept. For
                 // example, 0x03 with wireless off becomes 0x02, because 255 - 1 clears only bit 0.
                 if (State == true)
@@ -1245,15 +1245,15 @@ namespace T9_ControlCenter
                 else
                     TEMP_BYTES &= (255 - 1);
 
-                if (Driver_SetPortByteVal((uint)0x221, (byte)0xFF) == true &&
-                    Driver_SetPortByteVal((uint)0x222, (byte)0x12) == true &&
-                    Driver_SetPortByteVal((uint)0x223, TEMP_BYTES) == true)
+                if (Driver_SetPortByteVal(0x221, 0xFF) == true &&
+                    Driver_SetPortByteVal(0x222, 0x12) == true &&
+                    Driver_SetPortByteVal(0x223, TEMP_BYTES) == true)
                 {
                     // The trailing 0x59 is written only when all three writes of the new byte
                     // reported success.
-                    Driver_SetPortByteVal((uint)0x221, (byte)0xFF);
-                    Driver_SetPortByteVal((uint)0x222, (byte)0x10);
-                    Driver_SetPortByteVal((uint)0x223, (byte)0x59);
+                    Driver_SetPortByteVal(0x221, 0xFF);
+                    Driver_SetPortByteVal(0x222, 0x10);
+                    Driver_SetPortByteVal(0x223, 0x59);
                     return true;
                 }
                 else { return false; }
@@ -1268,25 +1268,25 @@ namespace T9_ControlCenter
         {
             if (Driver_InitializeWinIo() == true)
             {
-                Driver_SetPortByteVal((uint)0x221, (byte)0xFF);
-                Driver_SetPortByteVal((uint)0x222, (byte)0x10);
-                Driver_SetPortByteVal((uint)0x223, (byte)0x58);
+                Driver_SetPortByteVal(0x221, 0xFF);
+                Driver_SetPortByteVal(0x222, 0x10);
+                Driver_SetPortByteVal(0x223, 0x58);
                 Thread.Sleep(1);
-                Driver_SetPortByteVal((uint)0x221, (byte)0xFF);
-                Driver_SetPortByteVal((uint)0x222, (byte)0x12);
-                byte TEMP_BYTES = Driver_GetPortByteVal((uint)0x223);
+                Driver_SetPortByteVal(0x221, 0xFF);
+                Driver_SetPortByteVal(0x222, 0x12);
+                byte TEMP_BYTES = Driver_GetPortByteVal(0x223);
                 if (State == true)
                     TEMP_BYTES |= 2;
                 else
                     TEMP_BYTES &= (255 - 2);
 
-                if (Driver_SetPortByteVal((uint)0x221, (byte)0xFF) == true &&
-                    Driver_SetPortByteVal((uint)0x222, (byte)0x12) == true &&
-                    Driver_SetPortByteVal((uint)0x223, TEMP_BYTES) == true)
+                if (Driver_SetPortByteVal(0x221, 0xFF) == true &&
+                    Driver_SetPortByteVal(0x222, 0x12) == true &&
+                    Driver_SetPortByteVal(0x223, TEMP_BYTES) == true)
                 {
-                    Driver_SetPortByteVal((uint)0x221, (byte)0xFF);
-                    Driver_SetPortByteVal((uint)0x222, (byte)0x10);
-                    Driver_SetPortByteVal((uint)0x223, (byte)0x59);
+                    Driver_SetPortByteVal(0x221, 0xFF);
+                    Driver_SetPortByteVal(0x222, 0x10);
+                    Driver_SetPortByteVal(0x223, 0x59);
                     return true;
                 }
                 else { return false; }
@@ -1305,21 +1305,21 @@ namespace T9_ControlCenter
                 // for true and 0xA1 for false. No read-back or delay follows.
                 if (State == true)
                 {
-                    Driver_SetPortByteVal((uint)0x221, (byte)0xFF);
-                    Driver_SetPortByteVal((uint)0x222, (byte)0x10);
-                    Driver_SetPortByteVal((uint)0x223, (byte)0x36);
-                    Driver_SetPortByteVal((uint)0x221, (byte)0xFF);
-                    Driver_SetPortByteVal((uint)0x222, (byte)0x12);
-                    Driver_SetPortByteVal((uint)0x223, (byte)0xA0);					
+                    Driver_SetPortByteVal(0x221, 0xFF);
+                    Driver_SetPortByteVal(0x222, 0x10);
+                    Driver_SetPortByteVal(0x223, 0x36);
+                    Driver_SetPortByteVal(0x221, 0xFF);
+                    Driver_SetPortByteVal(0x222, 0x12);
+                    Driver_SetPortByteVal(0x223, 0xA0);					
                 }
                 else
                 {
-                    Driver_SetPortByteVal((uint)0x221, (byte)0xFF);
-                    Driver_SetPortByteVal((uint)0x222, (byte)0x10);
-                    Driver_SetPortByteVal((uint)0x223, (byte)0x36);
-                    Driver_SetPortByteVal((uint)0x221, (byte)0xFF);
-                    Driver_SetPortByteVal((uint)0x222, (byte)0x12);
-                    Driver_SetPortByteVal((uint)0x223, (byte)0xA1);
+                    Driver_SetPortByteVal(0x221, 0xFF);
+                    Driver_SetPortByteVal(0x222, 0x10);
+                    Driver_SetPortByteVal(0x223, 0x36);
+                    Driver_SetPortByteVal(0x221, 0xFF);
+                    Driver_SetPortByteVal(0x222, 0x12);
+                    Driver_SetPortByteVal(0x223, 0xA1);
                 }
                 return true;
             }
@@ -2126,15 +2126,15 @@ namespace T9_ControlCenter
                         // The writes short-circuit, so the first failed write skips the rest and
                         // exits. Hook_Clear sends the same sequence with 0x00 in place of 0x01 at
                         // register 0x13.
-                        if (Driver_SetPortByteVal((uint)0x221, (byte)0xFF) == true &&
-                           Driver_SetPortByteVal((uint)0x222, (byte)0x12) == true &&
-                           Driver_SetPortByteVal((uint)0x223, (byte)0xAA) == true &&
-                           Driver_SetPortByteVal((uint)0x221, (byte)0xFF) == true &&
-                           Driver_SetPortByteVal((uint)0x222, (byte)0x13) == true &&
-                           Driver_SetPortByteVal((uint)0x223, (byte)0x01) == true &&
-                           Driver_SetPortByteVal((uint)0x221, (byte)0xFF) == true &&
-                           Driver_SetPortByteVal((uint)0x222, (byte)0x10) == true &&
-                           Driver_SetPortByteVal((uint)0x223, (byte)0x26) == true)
+                        if (Driver_SetPortByteVal(0x221, 0xFF) == true &&
+                           Driver_SetPortByteVal(0x222, 0x12) == true &&
+                           Driver_SetPortByteVal(0x223, 0xAA) == true &&
+                           Driver_SetPortByteVal(0x221, 0xFF) == true &&
+                           Driver_SetPortByteVal(0x222, 0x13) == true &&
+                           Driver_SetPortByteVal(0x223, 0x01) == true &&
+                           Driver_SetPortByteVal(0x221, 0xFF) == true &&
+                           Driver_SetPortByteVal(0x222, 0x10) == true &&
+                           Driver_SetPortByteVal(0x223, 0x26) == true)
                         {
                             // If hHook is already set, only the controller sequence above is
                             // re-sent, and states are not re-read.
@@ -2172,7 +2172,7 @@ namespace T9_ControlCenter
                                 TouchPadState_D8D9(ref TPadState);
                                 BlueToothState_D8D9(ref BToothState);
                                 BackLightStateForD9(ref backlight);
-                                trackBarForbacklight.Value = (int)backlight;
+                                trackBarForbacklight.Value = backlight;
                                 UpdateUI(WLanState, BToothState, TPadState);
 
                                 // A failed hook install still runs Hook_Clear, which undoes the
@@ -2222,15 +2222,15 @@ namespace T9_ControlCenter
         public void Hook_Clear()
         {
             // If any of these writes fails, the hook stays installed and the driver stays open.
-            if (Driver_SetPortByteVal((uint)0x221, (byte)0xFF) == true &&
-                           Driver_SetPortByteVal((uint)0x222, (byte)0x12) == true &&
-                           Driver_SetPortByteVal((uint)0x223, (byte)0xAA) == true &&
-                           Driver_SetPortByteVal((uint)0x221, (byte)0xFF) == true &&
-                           Driver_SetPortByteVal((uint)0x222, (byte)0x13) == true &&
-                           Driver_SetPortByteVal((uint)0x223, (byte)0x00) == true &&
-                           Driver_SetPortByteVal((uint)0x221, (byte)0xFF) == true &&
-                           Driver_SetPortByteVal((uint)0x222, (byte)0x10) == true &&
-                           Driver_SetPortByteVal((uint)0x223, (byte)0x26) == true)
+            if (Driver_SetPortByteVal(0x221, 0xFF) == true &&
+                           Driver_SetPortByteVal(0x222, 0x12) == true &&
+                           Driver_SetPortByteVal(0x223, 0xAA) == true &&
+                           Driver_SetPortByteVal(0x221, 0xFF) == true &&
+                           Driver_SetPortByteVal(0x222, 0x13) == true &&
+                           Driver_SetPortByteVal(0x223, 0x00) == true &&
+                           Driver_SetPortByteVal(0x221, 0xFF) == true &&
+                           Driver_SetPortByteVal(0x222, 0x10) == true &&
+                           Driver_SetPortByteVal(0x223, 0x26) == true)
             {
                 bool ret = true;
                 if (hHook != 0)
@@ -2280,7 +2280,7 @@ namespace T9_ControlCenter
             if (systemInfo == true)
             {
                 // The endpoint scalar 0..1 is scaled to 0..100 to match the XP path.
-                ret = (float)(device.AudioEndpointVolume.MasterVolumeLevelScalar * 100);
+                ret = device.AudioEndpointVolume.MasterVolumeLevelScalar * 100;
             }
             else
             {
@@ -2309,12 +2309,12 @@ namespace T9_ControlCenter
                     // at 0.
                     if (buffer <= 100)
                     {
-                        device.AudioEndpointVolume.MasterVolumeLevelScalar = (float)(buffer / 100);
+                        device.AudioEndpointVolume.MasterVolumeLevelScalar = buffer / 100;
                     }
                     else
                     {
                         buffer = 100;
-                        device.AudioEndpointVolume.MasterVolumeLevelScalar = (float)(buffer / 100);
+                        device.AudioEndpointVolume.MasterVolumeLevelScalar = buffer / 100;
                     }
                     ret = true;
                 }
@@ -2358,12 +2358,12 @@ namespace T9_ControlCenter
                     buffer = buffer - 10;
                     if (buffer >= 0)
                     {
-                        device.AudioEndpointVolume.MasterVolumeLevelScalar = (float)(buffer / 100);
+                        device.AudioEndpointVolume.MasterVolumeLevelScalar = buffer / 100;
                     }
                     else
                     {
                         buffer = 0;
-                        device.AudioEndpointVolume.MasterVolumeLevelScalar = (float)(buffer / 100);
+                        device.AudioEndpointVolume.MasterVolumeLevelScalar = buffer / 100;
                     }
                     ret = true;
                 }
@@ -2560,15 +2560,15 @@ namespace T9_ControlCenter
                             // The three selections send the same sequence and differ only in the
                             // byte written for register 0x13.
                             case 0:
-                                Driver_SetPortByteVal((uint)0x221, (byte)0xFF);
-                                Driver_SetPortByteVal((uint)0x222, (byte)0x10);
-                                Driver_SetPortByteVal((uint)0x223, (byte)0x26);
-                                Driver_SetPortByteVal((uint)0x221, (byte)0xFF);
-                                Driver_SetPortByteVal((uint)0x222, (byte)0x12);
-                                Driver_SetPortByteVal((uint)0x223, (byte)0xBB);
-                                Driver_SetPortByteVal((uint)0x221, (byte)0xFF);
-                                Driver_SetPortByteVal((uint)0x222, (byte)0x13);
-                                Driver_SetPortByteVal((uint)0x223, (byte)0x00);
+                                Driver_SetPortByteVal(0x221, 0xFF);
+                                Driver_SetPortByteVal(0x222, 0x10);
+                                Driver_SetPortByteVal(0x223, 0x26);
+                                Driver_SetPortByteVal(0x221, 0xFF);
+                                Driver_SetPortByteVal(0x222, 0x12);
+                                Driver_SetPortByteVal(0x223, 0xBB);
+                                Driver_SetPortByteVal(0x221, 0xFF);
+                                Driver_SetPortByteVal(0x222, 0x13);
+                                Driver_SetPortByteVal(0x223, 0x00);
                                 // The 1.5 s pause comes between the controller writes and the
                                 // resolution reset. ChangeResolution does nothing if the primary
                                 // screen already has 1024 x 600.
@@ -2576,28 +2576,28 @@ namespace T9_ControlCenter
                                 ChangeResolution(1024, 600, 60, 32);
                                 break;
                             case 1:
-                                Driver_SetPortByteVal((uint)0x221, (byte)0xFF);
-                                Driver_SetPortByteVal((uint)0x222, (byte)0x10);
-                                Driver_SetPortByteVal((uint)0x223, (byte)0x26);
-                                Driver_SetPortByteVal((uint)0x221, (byte)0xFF);
-                                Driver_SetPortByteVal((uint)0x222, (byte)0x12);
-                                Driver_SetPortByteVal((uint)0x223, (byte)0xBB);
-                                Driver_SetPortByteVal((uint)0x221, (byte)0xFF);
-                                Driver_SetPortByteVal((uint)0x222, (byte)0x13);
-                                Driver_SetPortByteVal((uint)0x223, (byte)0x01);
+                                Driver_SetPortByteVal(0x221, 0xFF);
+                                Driver_SetPortByteVal(0x222, 0x10);
+                                Driver_SetPortByteVal(0x223, 0x26);
+                                Driver_SetPortByteVal(0x221, 0xFF);
+                                Driver_SetPortByteVal(0x222, 0x12);
+                                Driver_SetPortByteVal(0x223, 0xBB);
+                                Driver_SetPortByteVal(0x221, 0xFF);
+                                Driver_SetPortByteVal(0x222, 0x13);
+                                Driver_SetPortByteVal(0x223, 0x01);
                                 Thread.Sleep(1500);
                                 ChangeResolution(1024, 600, 60, 32);
                                 break;
                             case 2:
-                                Driver_SetPortByteVal((uint)0x221, (byte)0xFF);
-                                Driver_SetPortByteVal((uint)0x222, (byte)0x10);
-                                Driver_SetPortByteVal((uint)0x223, (byte)0x26);
-                                Driver_SetPortByteVal((uint)0x221, (byte)0xFF);
-                                Driver_SetPortByteVal((uint)0x222, (byte)0x12);
-                                Driver_SetPortByteVal((uint)0x223, (byte)0xBB);
-                                Driver_SetPortByteVal((uint)0x221, (byte)0xFF);
-                                Driver_SetPortByteVal((uint)0x222, (byte)0x13);
-                                Driver_SetPortByteVal((uint)0x223, (byte)0x02);
+                                Driver_SetPortByteVal(0x221, 0xFF);
+                                Driver_SetPortByteVal(0x222, 0x10);
+                                Driver_SetPortByteVal(0x223, 0x26);
+                                Driver_SetPortByteVal(0x221, 0xFF);
+                                Driver_SetPortByteVal(0x222, 0x12);
+                                Driver_SetPortByteVal(0x223, 0xBB);
+                                Driver_SetPortByteVal(0x221, 0xFF);
+                                Driver_SetPortByteVal(0x222, 0x13);
+                                Driver_SetPortByteVal(0x223, 0x02);
                                 Thread.Sleep(1500);
                                 ChangeResolution(1024, 600, 60, 32);
                                 break;
@@ -2648,15 +2648,15 @@ namespace T9_ControlCenter
                 // PBT_APMQUERYSUSPEND (0) clears the hook. PBT_APMRESUMESUSPEND (7) and
                 // PBT_APMRESUMEAUTOMATIC (18) run Hook_Start again.
                 case 0x218:// WM_POWERBROADCAST
-                    if ((IntPtr)m.WParam == (IntPtr)0)
+                    if (m.WParam == (IntPtr)0)
                     {
                         Hook_Clear();
                     }
-                    else if ((IntPtr)m.WParam == (IntPtr)7)
+                    else if (m.WParam == (IntPtr)7)
                     {
                         Hook_Start();
                     }
-                    else if ((IntPtr)m.WParam == (IntPtr)18)
+                    else if (m.WParam == (IntPtr)18)
                     {
                         Hook_Start();
                     }
