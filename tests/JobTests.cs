@@ -24,7 +24,7 @@ namespace T9_ControlCenter.Tests
         }
 
         [Fact]
-        public void Job1_StartReadsTheMachineIntoTheSettingsWindow()
+        public void StartReadsTheMachineIntoTheSettingsWindow()
         {
             Assert.Equal("zh-CHS", p.StartCulture);
             Assert.Equal(1, p.StartHotKeyMode);
@@ -34,12 +34,12 @@ namespace T9_ControlCenter.Tests
             p.Click("showToolStripMenuItem");
             Assert.True(p.Ui(() => p.Find("groupBox3").Visible));
             p.Ui(() => p.Form.Close());
-            Assert.Equal(1u, Form1.VideoNumberSwitch);
+            Assert.Equal(1u, p.StartDisplayMode);
             Assert.True(p.Key(0x65, 0x80));
         }
 
         [Fact]
-        public void Job1_AnUnlistedModelIsRefused()
+        public void AnUnlistedModelIsRefused()
         {
             StringBuilder errors = new StringBuilder();
             string buttons = ProgramFixture.Xdotool("search --onlyvisible --name ^OK$");
@@ -57,7 +57,7 @@ namespace T9_ControlCenter.Tests
         }
 
         [Fact]
-        public void Job2_TrayShowAndAboutOpenTheirWindows()
+        public void TrayShowAndAboutOpenTheirWindows()
         {
             p.Click("showToolStripMenuItem");
             Assert.True(p.Ui(() => p.Form.Visible));
@@ -71,7 +71,7 @@ namespace T9_ControlCenter.Tests
         }
 
         [Fact]
-        public void Job2_TrayExitSavesTheBacklightAndEnds()
+        public void TrayExitSavesTheBacklightAndEnds()
         {
             StringBuilder errors = new StringBuilder();
             using (Process host = ProgramFixture.StartHost("ED9", errors))
@@ -89,7 +89,7 @@ namespace T9_ControlCenter.Tests
         }
 
         [Fact]
-        public void Job3_ApplyWritesTheSettingsAndOkHides()
+        public void ApplyWritesTheSettingsAndOkHides()
         {
             p.Click("showToolStripMenuItem");
             p.Ui(() =>
@@ -120,7 +120,7 @@ namespace T9_ControlCenter.Tests
         }
 
         [Fact]
-        public void Job4_VolumeKeysMuteAndStepAndThePictureHides()
+        public void VolumeKeysMuteAndStepAndThePictureHides()
         {
             XPVolumeControl.SetMute(0);
             XPVolumeControl.SetVolume(32768);
@@ -144,7 +144,7 @@ namespace T9_ControlCenter.Tests
         }
 
         [Fact]
-        public void Job5_BacklightKeysStepAndSwitchOff()
+        public void BacklightKeysStepAndSwitchOff()
         {
             ProgramFixture.SetBacklightLevel(5);
             p.Press(0x64);
@@ -160,7 +160,7 @@ namespace T9_ControlCenter.Tests
         }
 
         [Fact]
-        public void Job6_RadioKeysShowTheControllerState()
+        public void RadioKeysShowTheControllerState()
         {
             ProgramFixture.SetEc(0xFF12, 0x02);
             ProgramFixture.SetEc(0xFF10, 0x59);
@@ -188,7 +188,7 @@ namespace T9_ControlCenter.Tests
         }
 
         [Fact]
-        public void Job7_TouchpadKeyTogglesTheTouchpad()
+        public void TouchpadKeyTogglesTheTouchpad()
         {
             ProgramFixture.SetEc(0xFF10, 0x35);
             bool before = ProgramFixture.Ec(0xFF12) == 0x00;
@@ -201,7 +201,7 @@ namespace T9_ControlCenter.Tests
         }
 
         [Fact]
-        public void Job8_DisplayKeyCyclesTheSwitcherAndAppliesTheSelection()
+        public void DisplayKeyCyclesTheSwitcherAndAppliesTheSelection()
         {
             ProgramFixture.AddMonitors(4);
             try
@@ -228,7 +228,7 @@ namespace T9_ControlCenter.Tests
         }
 
         [Fact]
-        public void Job9_ModemClientKeyStartsTheInstalledClient()
+        public void ModemClientKeyStartsTheInstalledClient()
         {
             string marker = ProgramFixture.InstallClient("Mobile Partner", "t9-client-ran");
             try
@@ -243,7 +243,7 @@ namespace T9_ControlCenter.Tests
         }
 
         [Fact]
-        public void Job10_OtherKeysArePassedOnAndListedKeysSwallowed()
+        public void OtherKeysArePassedOnAndListedKeysSwallowed()
         {
             Assert.False(p.Key(0x1E, 0x00));
             Assert.False(p.Key(0x1E, 0x80));
@@ -255,7 +255,7 @@ namespace T9_ControlCenter.Tests
         }
 
         [Fact]
-        public void Job11_PowerBroadcastClearsAndReinstallsTheHook()
+        public void PowerBroadcastClearsAndReinstallsTheHook()
         {
             p.Message(0x218, 0);
             Assert.False(p.Key(0x65, 0x80));
@@ -268,7 +268,7 @@ namespace T9_ControlCenter.Tests
         }
 
         [Fact]
-        public void Job11_SessionEndSavesTheBacklightAndEnds()
+        public void SessionEndSavesTheBacklightAndEnds()
         {
             StringBuilder errors = new StringBuilder();
             using (Process host = ProgramFixture.StartHost("ED9", errors))

@@ -37,6 +37,7 @@ namespace T9_ControlCenter.Tests
         public readonly bool StartWireless;
         public readonly string StartGroupBox3Text;
         public readonly int StartTrackBar;
+        public readonly uint StartDisplayMode;
 
         public ProgramFixture()
         {
@@ -53,6 +54,7 @@ namespace T9_ControlCenter.Tests
             StartWireless = Ui(() => Radio("radioButtonEnableWire"));
             StartGroupBox3Text = Ui(() => Find("groupBox3").Text);
             StartTrackBar = Ui(() => ((TrackBar)Find("trackBarForbacklight")).Value);
+            StartDisplayMode = Form1.VideoNumberSwitch;
         }
 
         /// <summary>
