@@ -2089,7 +2089,7 @@ namespace T9_ControlCenter
         [DllImport("DLL_Driver.dll")]
         public static extern bool Driver_SetPortByteVal(uint port, byte data);
         [DllImport("DLL_Driver.dll")]
-        public static extern byte Driver_GetPortByteVal(uint tmp);
+        public static extern byte Driver_GetPortByteVal(uint port);
 
         /// <summary>
         /// The argument order is bus, function, register, device. For example, (0x0, 0x0, 0xF4,
@@ -2100,9 +2100,9 @@ namespace T9_ControlCenter
         [DllImport("DLL_Driver.dll")]
         public static extern ulong Driver_GetPCIDevData(int BusNum, int FunNum, byte RegNum, int DevNum);
         [DllImport("DLL_Driver.dll")]
-        public static extern byte Driver_GetMemoryByteVal(ulong tmp);
+        public static extern byte Driver_GetMemoryByteVal(ulong address);
         [DllImport("DLL_Driver.dll")]
-        public static extern bool Driver_SetMemoryByteVal(ulong port, byte data);
+        public static extern bool Driver_SetMemoryByteVal(ulong address, byte data);
 
         [DllImport("DLL_Driver.dll")]
         public static extern void Driver_EnumerateHost(uint NumPorts, uint NumOfPort, uint ExNumberOfPort, uint ExNumOfPort, ref uint data);
