@@ -2270,14 +2270,14 @@ namespace T9_ControlCenter
         /// <summary>
         /// Get XP or Vista's volume
         /// </summary>
-        /// <param name="systemInfo"></param>
+        /// <param name="isVista"></param>
         /// <returns></returns>
-        private float GetXPorVISTAVolume(bool systemInfo)
+        private float GetXPorVISTAVolume(bool isVista)
         {
             float ret = -1;
             // On XP the raw volume is divided by 655.35, so 65535 gives 100 and 32768 gives about
             // 50.
-            if (systemInfo == true)
+            if (isVista == true)
             {
                 // The endpoint scalar 0..1 is scaled to 0..100 to match the XP path.
                 ret = device.AudioEndpointVolume.MasterVolumeLevelScalar * 100;
@@ -2295,10 +2295,10 @@ namespace T9_ControlCenter
         /// </summary>
         /// <param name="buffer"></param>
         /// <returns></returns>
-        private bool SetXPorVISTAVolumeAdd(bool systemInfo, float buffer)
+        private bool SetXPorVISTAVolumeAdd(bool isVista, float buffer)
         {
             bool ret;
-            if (systemInfo == true)
+            if (isVista == true)
             {
                 try
                 {
@@ -2347,10 +2347,10 @@ namespace T9_ControlCenter
         /// </summary>
         /// <param name="buffer"></param>
         /// <returns></returns>
-        private bool SetXPorVISTAVolumeSub(bool systemInfo, float buffer)
+        private bool SetXPorVISTAVolumeSub(bool isVista, float buffer)
         {
             bool ret;
-            if (systemInfo == true)
+            if (isVista == true)
             {
                 try
                 {
@@ -2393,9 +2393,9 @@ namespace T9_ControlCenter
         /// <summary>
         /// Get XP or Vista's Volume mute state
         /// </summary>
-        private bool GetXPorVISTAMute(bool systemInfo)
+        private bool GetXPorVISTAMute(bool isVista)
         {
-            if (systemInfo == true)
+            if (isVista == true)
             {
                 // The meaning is inverted: true means sound is audible, so true is returned when
                 // the endpoint is not muted.
@@ -2420,20 +2420,20 @@ namespace T9_ControlCenter
         /// <summary>
         /// Set XP or Vista's Volume mute state
         /// </summary>
-        private bool SetXPorVISTAMute(bool systemInfo ,bool bMute)
+        private bool SetXPorVISTAMute(bool isVista ,bool bSound)
         {
-            if (systemInfo == true)
+            if (isVista == true)
             {
                 // True here unmutes the endpoint, matching the inverted meaning of
                 // GetXPorVISTAMute.
-                device.AudioEndpointVolume.Mute = !bMute;
+                device.AudioEndpointVolume.Mute = !bSound;
                 return true;
             }
             else
             {
                 // The return value is not a success flag. The XP branch returns false whenever it
                 // silences, and the Vista branch always returns true. No caller here reads it.
-                if (bMute == true)
+                if (bSound == true)
                 {
                     XPVolumeControl.SetMute(0);
                     return true;
